@@ -504,12 +504,12 @@ namespace ZANG_Licensing
         {
             // Every activation request carries the client id, machine name and OS version; call
             // this before serialising.
-            ar.clnt_id      = ProductInfo.ProductInfoStore.Instance.ClientID.ToString();
+            ar.deviceID     = ProductInfo.ProductInfoStore.Instance.ClientID.ToString();
             ar.deviceName   = Environment.MachineName;
 
             Version version = System.Environment.OSVersion.Version;
             // Only major.minor.build is sent, e.g. 10.0.19045; the revision is dropped.
-            ar.osVersion    = string.Format("{0}.{1}.{2}", version.Major, version.Minor, version.Build);
+            ar.deviceOS     = string.Format("{0}.{1}.{2}", version.Major, version.Minor, version.Build);
         }
 
 

@@ -18,7 +18,7 @@ namespace ZANG_Licensing
 
             // Setup the dependency here to use the Scripts from Data/SQLScripts instead of duplicating
             DirectoryInfo di = new DirectoryInfo(RootProperties.DataDirectory);
-            var sqlscripts = new SQLScriptLoader(typeof(Data.LoaderClass),"", "placeholder");
+            var sqlscripts = new LicensingSQLScripts();
 
             // A null result from the factory means failure; one retry is made before giving up.
             if (SQLiteDatabaseFactory.InitializeDatabase(DB_NAME, di, null, sqlscripts) == null)

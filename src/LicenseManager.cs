@@ -8,9 +8,6 @@ using ProductInfo;
 using CommonStore;
 using SBACipolla;
 
-using MgrSvc = MsgDefs_ZANG.MgrSvc;
-using ZANGPromotion = MsgDefs_ZANG.ZANGPromotion;
-using MsgDefs_ZANG;
 using MsgAPI_MgrSvc;
 using System.ComponentModel;
 using ZANGAPI;

@@ -1,7 +1,5 @@
 using CommonDotNET;
-using Msg_Discovery;
 using MsgAPI;
-using MsgAPI_MessageObject;
 using System;
 using System.Net.Http;
 using CommonStore;
