@@ -169,6 +169,7 @@ namespace ZANG_Licensing
 
         public static void MarkGoodCheck(DateTime date)
         {
+            MarkGoodCheck();
         }
 
         /// <summary>

@@ -82,7 +82,8 @@ namespace ZANG_Licensing.Tests
             Server.Dispose();
             foreach (var url in urls)
                 CumulusServer.dict_ServerTypeURL[url.Key] = url.Value;
-            Directory.Delete(dataDirectory, true);
+            if (Directory.Exists(dataDirectory))
+                Directory.Delete(dataDirectory, true);
         }
     }
 }
