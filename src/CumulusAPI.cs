@@ -223,8 +223,8 @@ namespace ZANG_Licensing
         }
 
         /// <summary>
-        /// Unlike the calls above there is no try/catch; an empty response gives null from
-        /// deserialisation, so reading status throws to the caller.
+        /// Unlike the calls above there is no try/catch; an empty response sets LastWebStatus to
+        /// ERROR.
         /// </summary>
         public static void PostEvent(string authToken, string deviceId, SBACipolla.IncidentStatus status, CumulusServer.ServerType st)
         {
@@ -248,7 +248,7 @@ namespace ZANG_Licensing
 
             CommonDotNET.Logger.Info("Response: " + strResponse);
             var deviceIdResponse = Newtonsoft.Json.JsonConvert.DeserializeObject<DeviceIDResponse>(strResponse);
-            webStatus = deviceIdResponse.status;
+            webStatus = deviceIdResponse?.status ?? new WebStatus("ERROR", "");
         }
 
         /// <summary>
@@ -277,7 +277,7 @@ namespace ZANG_Licensing
             CommonDotNET.Logger.Info("Response: " + strResponse);
 
             var deviceIdResponse = Newtonsoft.Json.JsonConvert.DeserializeObject<DeviceIDResponse>(strResponse);
-            webStatus = deviceIdResponse.status;
+            webStatus = deviceIdResponse?.status ?? new WebStatus("ERROR", "");
         }
 
 
@@ -354,7 +354,11 @@ namespace ZANG_Licensing
             var objRsp = Newtonsoft.Json.JsonConvert.DeserializeObject<DeviceIDResponse>(responseString);
 
             webStatus = objRsp.status;
-            // A License is built even when the status is not OK, unlike GetLicenseSync.
+            if (WebStatus.StatusEnum.OK != objRsp.status.EStatus)
+            {
+                CommonDotNET.Logger.Warning("License response not OK: {0}", objRsp.status.EStatus);
+                return null;
+            }
             return new License(objRsp.license);
         }
 
@@ -469,10 +473,6 @@ namespace ZANG_Licensing
             return rslt;
         }
 
-        /// <summary>
-        /// The async path does not copy the auth and re-auth tokens into the credentials, unlike
-        /// the sync path.
-        /// </summary>
         private static async Task<eCUMULUS_STATUS> ActivateOTPAsync(CumulusServer.ServerType st, ActivationRequest aRequest, Ref<UserCredentials> refUC)
         {
             HttpContent strContent = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(aRequest), Encoding.UTF8, "application/json");
@@ -488,6 +488,8 @@ namespace ZANG_Licensing
                 refUC.Value.PartnerID   = objRsp.partnerId;
                 refUC.Value.UserName    = objRsp.userName;
                 refUC.Value.Password    = objRsp.fw_user_password;
+                refUC.Value.AuthToken   = objRsp.zAuthToken;
+                refUC.Value.ReAuthToken = objRsp.zReAuthToken;
                 refUC.Value.DeviceID    = aRequest.deviceID;
                 refUC.Value.DeviceName  = aRequest.deviceName;
 

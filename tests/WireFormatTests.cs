@@ -75,6 +75,7 @@ namespace ZANG_Licensing.Tests
             Assert.Equal(eCUMULUS_STATUS.CUMULUS_OTP_ERROR, await CumulusAPI.ActivateOTPAsync("CODE-1", uc));
             Assert.Null(uc.Value.UserName);
             Assert.Equal("", await CumulusAPI.GetAccessTokenAsync("Bob", "pw", CumulusServer.ServerType.PRODUCTION));
+            Assert.Null(await CumulusAPI.GetLicenseAsync("token-1", "device-1", CumulusServer.ServerType.PRODUCTION));
         }
     }
 }
