@@ -45,7 +45,7 @@ namespace ZANG_Licensing
 			// example 1970-01-02 00:00:30 UTC gives "86430".
 			DateTime utcOccurance = status.IncidentTimeUTC.ToDateTime();
 			TimeSpan ts = utcOccurance.Subtract (new DateTime (1970, 1, 1));
-			long uEocch = (long)ts.TotalSeconds;
+			long epochSeconds = (long)ts.TotalSeconds;
 
 
 			// Stays "Unknown" only when the record is not unquarantined and reports a negative
@@ -65,7 +65,7 @@ namespace ZANG_Licensing
 			var eventDict = new Dictionary<string, string> (){
 				{ "deviceID", deviceId }, 
 				{ "eventType", EventType_ZANG + status.TriggeredBy.ToString() },
-				{ "eventTime", uEocch.ToString() }, 
+				{ "eventTime", epochSeconds.ToString() }, 
 				{ "eventSubType", eSubType},
 				{ "UserID", uc.UserName},
 				{ "SKU", license.sku },
@@ -91,12 +91,12 @@ namespace ZANG_Licensing
 			// Feedback has no occurrence time of its own, so the current UTC time is used.
 			DateTime utcOccurance = DateTime.UtcNow;
 			TimeSpan ts = utcOccurance.Subtract (new DateTime (1970, 1, 1));
-			long uEocch = (long)ts.TotalSeconds;
+			long epochSeconds = (long)ts.TotalSeconds;
 
 			var eventDict = new Dictionary<string, string> (){
 				{ "deviceID", deviceId }, 
 				{ "eventType", EventTypeFeedback },
-				{ "eventTime", uEocch.ToString() }, 
+				{ "eventTime", epochSeconds.ToString() }, 
 				{ "eventSubType", "1-day Feedback: " + response.Score.ToString ()},
 				{ "Version", ProductInfo.ProductInfoStore.Instance.Version.ToString() },
 				{ "Rating", response.Score.ToString ()}, 
