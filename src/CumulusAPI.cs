@@ -298,13 +298,13 @@ namespace ZANG_Licensing
 
             // The same request object is sent to staging when production fails, so the fields set
             // once above apply to both attempts.
-            eCUMULUS_STATUS productionEnum = await ActivateOTPAsync(CumulusServer.ServerType.PRODUCTION, aRequest, refUC);
-            if (productionEnum != eCUMULUS_STATUS.CUMULUS_SUCCESS)
+            eCUMULUS_STATUS activationResult = await ActivateOTPAsync(CumulusServer.ServerType.PRODUCTION, aRequest, refUC);
+            if (activationResult != eCUMULUS_STATUS.CUMULUS_SUCCESS)
             {
-                productionEnum = await ActivateOTPAsync(CumulusServer.ServerType.STAGING, aRequest, refUC);
+                activationResult = await ActivateOTPAsync(CumulusServer.ServerType.STAGING, aRequest, refUC);
             }
 
-            if (productionEnum == eCUMULUS_STATUS.CUMULUS_SUCCESS)
+            if (activationResult == eCUMULUS_STATUS.CUMULUS_SUCCESS)
             {
                 return eCUMULUS_STATUS.CUMULUS_SUCCESS;
             }
